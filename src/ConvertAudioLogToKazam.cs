@@ -902,7 +902,7 @@ namespace ConvertAudioLogToKazam
                                 // one FREQ line followed by one RESULT line.
                                 if (numlines != 2)//一列freq,一列结果
                                 {
-                                    throw new Exception("Result format error in " + resultInfo.layoutInfo.fileNames[0]);
+                                    throw new Exception("Result format error in " + file);
                                 }
                                 else
                                 {
@@ -949,7 +949,7 @@ namespace ConvertAudioLogToKazam
                                 //Fixed FREQ, USL
                                 if (lineCount < 2)//最少一组FREQ,USL
                                 {
-                                    throw new Exception("Limits format error in " + resultInfo.layoutInfo.fileNames[0]);
+                                    throw new Exception("Limits format error in " + file);
                                 }
                                 if (lineCount < 3)//如果只有2行一个freq，一个usl
                                 {
