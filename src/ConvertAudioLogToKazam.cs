@@ -635,7 +635,8 @@ namespace ConvertAudioLogToKazam
                             // cases are ruled out. For example, 6 lines with count 2 gives col 3,
                             // so the layout is FREQ,USL,LSL. Integer division drops any remainder,
                             // so 7 lines with count 2 also gives 3.
-                            int col = textlines.Count / count;
+                            // A count of 0 gives col 0, and no unit reads the lines.
+                            int col = count > 0 ? textlines.Count / count : 0;
                             
                             //Fixed FREQ, USL
                             if (textlines.Count < 2)//最少一组FREQ,USL
@@ -791,6 +792,14 @@ namespace ConvertAudioLogToKazam
                         
                         if (PARSE_TYPE.PARSE_LIMIT == testType)
                         {
+                            // Rows named by a layout form one limit set, shared by every unit.
+                            if (resultInfo.layoutInfo.layout != null)
+                            {
+                                for (ushort i = 0; i < count; i++)
+                                {
+                                    resultInfo.results[i] = testResultOrLimits;
+                                }
+                            }
                             gLimitInfos[testName] = resultInfo;
                         }
                         else

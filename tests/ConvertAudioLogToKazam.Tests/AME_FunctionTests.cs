@@ -67,6 +67,15 @@ MIC_FR=mic1.csv,mic2.csv
                 "Serial,SPK_FR_1_100,SPK_FR_1_1000,SPK_FR_2_100,SPK_FR_2_1000,MIC_FR_1_100,MIC_FR_1_1000,MIC_FR_2_100,MIC_FR_2_1000",
                 "SN0001,-2.5,-1.5,-4,-3,-30,-31,-32,-33",
             }, csv);
+
+            // With no speakers, the speaker items' shared limit file adds no columns.
+            Assert.Equal("1|Msg=OK", Run(Config.Replace("SPK_COUNT=2", "SPK_COUNT=0"), Files(), out csv));
+            Assert.Equal("Serial,MIC_FR_1_100,MIC_FR_1_1000,MIC_FR_2_100,MIC_FR_2_1000", csv[2]);
+
+            // A shared limit file with its own layout gives the same limits to every speaker.
+            Assert.Equal("1|Msg=OK", Run(Config.Replace("SPK_FR=spk_limit.csv", "SPK_FR=spk_limit.csv|1,FREQ,USL,LSL"), Files(), out csv));
+            Assert.Equal("Uppperlimit,0,1,0,1,-20,-21,-22,-23", csv[0]);
+            Assert.Equal("Lowlimit,-5,-6,-5,-6,,,-40,-41", csv[1]);
         }
 
         [Fact]
