@@ -345,15 +345,15 @@ namespace ConvertAudioLogToKazam
                                         // are several such keys the last one enumerated wins.
                                         if (key.ToUpper() == "USL")
                                         {
-                                            usls = (List<double>)(gLimitInfos[item].results[i][key]);
+                                            usls = gLimitInfos[item].results[i][key];
                                         }
                                         else if (key.ToUpper() == "LSL")
                                         {
-                                            lsls = (List<double>)(gLimitInfos[item].results[i][key]);
+                                            lsls = gLimitInfos[item].results[i][key];
                                         }
                                         else
                                         {
-                                            freqs = (List<double>)(gLimitInfos[item].results[i][key]);
+                                            freqs = gLimitInfos[item].results[i][key];
                                         }
                                     }
                                 }
@@ -606,7 +606,7 @@ namespace ConvertAudioLogToKazam
                                     // dropped, so column positions stay aligned with the FREQ row.
                                     if (double.TryParse(values[j], out value))
                                     {
-                                        onelayout.Add(System.Convert.ToDouble(values[j]));
+                                        onelayout.Add(value);
                                     }
                                     else //如果测试结果数据不是纯数字的，为保持最后产生的csv文件的行的格式一致，该列输出0.0
                                     {
@@ -702,7 +702,7 @@ namespace ConvertAudioLogToKazam
                                         double value = 0;
                                         if (double.TryParse(values[v], out value))
                                         {
-                                            onelayout.Add(System.Convert.ToDouble(values[v])); 
+                                            onelayout.Add(value); 
                                         }
                                         else //如果测试结果数据不是纯数字的，为保持最后产生的csv文件的行的格式一致，该列输出0.0
                                         {
@@ -779,7 +779,7 @@ namespace ConvertAudioLogToKazam
                                     double value = 0;
                                     if (double.TryParse(values[j], out value))
                                     {
-                                        onelayout.Add(System.Convert.ToDouble(values[j]));    //保存为double格式
+                                        onelayout.Add(value);    //保存为double格式
                                     }
                                     else //如果测试结果数据不是纯数字的，为保持最后产生的csv文件的行的格式一致，该列输出0.0
                                     {
@@ -893,7 +893,7 @@ namespace ConvertAudioLogToKazam
                                         double value = 0;
                                         if (double.TryParse(values[j], out value))
                                         {
-                                            onelayout.Add(System.Convert.ToDouble(values[j]));
+                                            onelayout.Add(value);
                                         }
                                         else //如果测试结果数据不是纯数字的，为保持最后产生的csv文件的行的格式一致，该列输出0.0
                                         {
@@ -937,7 +937,7 @@ namespace ConvertAudioLogToKazam
                                         double value = 0;
                                         if (double.TryParse(values[j], out value))
                                         {
-                                            onelayout.Add(System.Convert.ToDouble(values[j]));    //保存为double格式
+                                            onelayout.Add(value);    //保存为double格式
                                         }
                                         else //如果测试结果数据不是纯数字的，为保持最后产生的csv文件的行的格式一致，该列输出0.0
                                         {
@@ -991,7 +991,7 @@ namespace ConvertAudioLogToKazam
                                         double value = 0;
                                         if (double.TryParse(values[j], out value))
                                         {
-                                            onelayout.Add(System.Convert.ToDouble(values[j]));    //保存为double格式
+                                            onelayout.Add(value);    //保存为double格式
                                         }
                                         else //如果测试结果数据不是纯数字的，为保持最后产生的csv文件的行的格式一致，该列输出0.0
                                         {
