@@ -553,7 +553,7 @@ namespace ConvertAudioLogToKazam
                     if (resultInfo.layoutInfo.fileNames.Count == 1)
                     {
                         Dictionary<string, List<double>> testResultOrLimits = new Dictionary<string, List<double>>();                       
-                        List<string> lines = new List<string>();
+                        List<string> lines;
 
                         // The exact name is tried first. If that fails, the directory is searched
                         // ignoring case and ignoring spaces in the on-disk names.
@@ -849,7 +849,7 @@ namespace ConvertAudioLogToKazam
                         foreach (string file in resultInfo.layoutInfo.fileNames)
                         {
                             Dictionary<string, List<double>> testResultOrLimits = new Dictionary<string, List<double>>();
-                            List<string> lines = new List<string>();
+                            List<string> lines;
                             
                             string file1 = filePath + @"\" + file.Trim();
 
@@ -1105,10 +1105,8 @@ namespace ConvertAudioLogToKazam
         {
             try
             {
-                Dictionary<string, List<double>> sortedResults = new Dictionary<string, List<double>>();
-                // sortedResults is the same object as results, so the reversal also changes the
-                // caller's dictionary.
-                sortedResults = results;
+                // The lists are reversed in place, so the reversal also changes the caller's
+                // dictionary.
                 if (results.ContainsKey("FREQ"))
                 {
                     List<double> freq = results["FREQ"];
@@ -1122,9 +1120,9 @@ namespace ConvertAudioLogToKazam
                         {
                             foreach (string key in results.Keys)
                             {
-                                sortedResults[key].Reverse();
+                                results[key].Reverse();
                             }
-                            return sortedResults;
+                            return results;
                         }
                         else
                         {
