@@ -845,15 +845,15 @@ namespace ConvertAudioLogToKazam
                     //Mutiple files
                     else
                     {
-                        ushort count1 = 0;
+                        ushort unitIndex = 0;
                         foreach (string file in resultInfo.layoutInfo.fileNames)
                         {
                             Dictionary<string, List<double>> testResultOrLimits = new Dictionary<string, List<double>>();
                             List<string> lines;
                             
-                            string file1 = filePath + @"\" + file.Trim();
+                            string filePathName = filePath + @"\" + file.Trim();
 
-                            if (!System.IO.File.Exists(file1))
+                            if (!System.IO.File.Exists(filePathName))
                             {
                                 string destFile = GetRequiredFileName(filePath, file.Trim());
                                 if (destFile.Length == 0)
@@ -864,7 +864,7 @@ namespace ConvertAudioLogToKazam
                             }
                             else
                             {
-                                lines = new List<string>(System.IO.File.ReadAllLines(file1));
+                                lines = new List<string>(System.IO.File.ReadAllLines(filePathName));
                             }
 
                             //如果INI配置文件中配置了csv文件每行的数据格式，则进入该处理逻辑
@@ -1006,11 +1006,11 @@ namespace ConvertAudioLogToKazam
                             {
                                 // Files are assigned to units 0, 1, ... in the order they are
                                 // listed in the ini entry.
-                                resultInfo.results[count1++] = SortResultsAscending(testResultOrLimits);
+                                resultInfo.results[unitIndex++] = SortResultsAscending(testResultOrLimits);
                             }
                             else
                             {
-                                resultInfo.results[count1++] = testResultOrLimits;
+                                resultInfo.results[unitIndex++] = testResultOrLimits;
                             }
                         }
                         
