@@ -125,7 +125,7 @@ namespace ConvertAudioLogToKazam
                 {
                     // A relative config path is resolved against the process working directory.
                     // The source, limit and destination paths are instead resolved against the
-                    // assembly folder at line 153.
+                    // assembly folder further down.
                     strConfigFilePathName = Path.GetFullPath(strConfigFilePathName);
                 }
                 if (!File.Exists(strConfigFilePathName))
@@ -366,7 +366,7 @@ namespace ConvertAudioLogToKazam
                                         // key's values, which is normally FREQ, produce one test
                                         // name and one USL/LSL pair each. For this reason, the
                                         // FREQ and RESULT lists need equal lengths for the length
-                                        // check at line 242 to pass.
+                                        // check in SaveResults to pass.
                                         if (key.ToUpper() == "RESULT")
                                         {
                                             lResults.Add(string.Format("{0}", value));
@@ -662,7 +662,7 @@ namespace ConvertAudioLogToKazam
                             else
                             {
                                 // In the four-row layout, both FREQ rows write the same dictionary
-                                // key at line 615. The later FREQ row replaces the earlier one, so
+                                // key below. The later FREQ row replaces the earlier one, so
                                 // USL and LSL are both matched against that single FREQ list.
                                 layout = new string[] { "FREQ", "USL", "FREQ", "LSL" };
                             }
