@@ -503,8 +503,8 @@ namespace ConvertAudioLogToKazam
         {
             try
             {
-                System.IO.DirectoryInfo fileList = new System.IO.DirectoryInfo(path);
-                foreach (FileInfo fi in fileList.GetFiles())
+                System.IO.DirectoryInfo directory = new System.IO.DirectoryInfo(path);
+                foreach (FileInfo fi in directory.GetFiles())
                 {
                     //process the file here
                     string tmpStr = fi.Name.Replace(" ", "");
